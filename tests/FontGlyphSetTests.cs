@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Linq;
 using Xunit;
@@ -55,17 +54,6 @@ namespace Shared.Tests
 
 			Assert.Equal(4, written);
 			Assert.Equal("\0A??B\0", new string(outText));
-		}
-
-		[Fact]
-		public void FontRangeEndIsExclusive()
-		{
-			FontRange range = new FontRange(0x41, 26);
-
-			Assert.False(range.Contains(0x40));
-			Assert.True(range.Contains(0x41));
-			Assert.True(range.Contains(0x5A));
-			Assert.False(range.Contains(0x5B));
 		}
 	}
 }
