@@ -37,6 +37,7 @@ namespace Shared
 
 			IntPtr oldFontHandle = HGDI_ERROR;
 			IntPtr hdc = IntPtr.Zero;
+			IntPtr fontHandle = IntPtr.Zero;
 			Graphics graphics = null;
 
 			try
@@ -44,7 +45,7 @@ namespace Shared
 				graphics = Graphics.FromHwnd(IntPtr.Zero);
 				hdc = graphics.GetHdc();
 
-				IntPtr fontHandle = font.ToHfont();
+				fontHandle = font.ToHfont();
 				// The font must be selected into the DC before GetFontUnicodeRanges, which reports
 				// on the currently selected font.
 				oldFontHandle = SelectObject(hdc,fontHandle);
@@ -100,6 +101,10 @@ namespace Shared
 				// nothing was swapped in.
 				if ( oldFontHandle != HGDI_ERROR )
 					SelectObject(hdc,oldFontHandle);
+
+				// The HFONT from ToHfont is ours to delete, once it is no longer selected.
+				if ( fontHandle != IntPtr.Zero )
+					DeleteObject(fontHandle);
 
 				if ( graphics != null )
 				{
@@ -320,6 +325,9 @@ namespace Shared
 			IntPtr hdc, // handle to DC
 			IntPtr hgdiobj // handle to object
 			);
+
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 	}
 
 	/// <summary>Represents a range (or block) of unicode code points.</summary>

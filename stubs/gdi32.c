@@ -1,6 +1,7 @@
 /*
- * Stand-in for the two functions of Windows' gdi32 that Shared.FontGlyphSet calls, SelectObject and
- * GetFontUnicodeRanges, written from that caller for Mono on Linux, where there is no GDI.
+ * Stand-in for the three functions of Windows' gdi32 that Shared.FontGlyphSet calls, SelectObject,
+ * GetFontUnicodeRanges and DeleteObject, written from that caller for Mono on Linux, where there is
+ * no GDI.
  * Under Mono, Graphics.GetHdc() hands out libgdiplus' GpGraphics pointer as the HDC and
  * Font.ToHfont() the GpFont pointer as the HFONT. The code points are those fontconfig gives for
  * the font's family. Shared.dll.config maps gdi32.dll onto this library.
@@ -53,6 +54,20 @@ void *SelectObject(void *hdc, void *obj)
 	}
 	pthread_mutex_unlock(&lock);
 	return old;
+}
+
+/* Under Mono the HFONT is the Font's own GpFont, which the Font frees, so nothing is released here.
+ * As in GDI, an object that is still selected into a DC is not deleted. */
+int DeleteObject(void *obj)
+{
+	int i, inUse = 0;
+
+	pthread_mutex_lock(&lock);
+	for (i = 0; i < MAX_SELECTIONS; i++)
+		if (selected[i].obj == obj)
+			inUse = 1;
+	pthread_mutex_unlock(&lock);
+	return obj && !inUse;
 }
 
 /* Writes a GLYPHSET for the code points of charset in U+0000..U+FFFF to out, when out is not NULL,
