@@ -4,22 +4,22 @@ namespace Shared
 	{
 		public static string GetNumberMask(int count)
 		{
-			string caption = "00000";
+			string mask = "00000";
 			
 			// At least five digits are always used; a count of 123456 yields "000000", one zero
 			// per digit.
-			if (count.ToString().Length > caption.Length)
+			if (count.ToString().Length > mask.Length)
 			{
-				caption = "";
+				mask = "";
 				char[] chars = count.ToString().ToCharArray();
 
 				for (int i = 0; i < chars.Length; i += 1)
 				{
-					caption = caption + "0";
+					mask = mask + "0";
 				}
 			}
 
-			return caption;
+			return mask;
 		}
 	}
 }
