@@ -68,25 +68,25 @@ namespace Shared
 					throw new Exception("Unexpected failure of GetFontUnicodeRanges.");
 
 				// read 4 bytes at a time (a DWORD) and populate our class using it.
-				int m = uintSize; // already read 1st DWORD
+				int offset = uintSize; // already read 1st DWORD
 				// Skip the first DWORD (cbThis); the layout is cbThis, flAccel, cGlyphsSupported,
 				// cRanges, then the WCRANGE array.
-				flags = (uint) Marshal.ReadInt32(data,m);
-				m += uintSize;
-				codePointCount = (uint) Marshal.ReadInt32(data,m);
-				m += uintSize;
-				uint count = (uint) Marshal.ReadInt32(data,m);
-				m += uintSize;
+				flags = (uint) Marshal.ReadInt32(data,offset);
+				offset += uintSize;
+				codePointCount = (uint) Marshal.ReadInt32(data,offset);
+				offset += uintSize;
+				uint count = (uint) Marshal.ReadInt32(data,offset);
+				offset += uintSize;
 
 				ranges = new FontRange[count];
 				for( uint j = 0; j < count; j++)
 				{
-					// Each WCRANGE is two 16-bit values, first code point then count, so m
+					// Each WCRANGE is two 16-bit values, first code point then count, so offset
 					// advances 4 bytes per range.
-					ushort first = (ushort) Marshal.ReadInt16(data,m);
-					m += Marshal.SizeOf(typeof(UInt16));
-					ushort c = (ushort) Marshal.ReadInt16(data,m);
-					m += Marshal.SizeOf(typeof(UInt16));
+					ushort first = (ushort) Marshal.ReadInt16(data,offset);
+					offset += Marshal.SizeOf(typeof(UInt16));
+					ushort c = (ushort) Marshal.ReadInt16(data,offset);
+					offset += Marshal.SizeOf(typeof(UInt16));
 					ranges[j] = new FontRange(first,c);
 				}
 			}
