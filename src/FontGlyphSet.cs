@@ -216,10 +216,8 @@ namespace Shared
 
 			if (ranges != null)   // slower since it's O(n) operation.
 			{
-				ushort c = charValue;
-
 				foreach(FontRange range in ranges)
-					if (range.Contains(c))
+					if (range.Contains(charValue))
 						return true;
 			}
 
